@@ -181,7 +181,7 @@ namespace ChannelWizard
 
 
 		public virtual void Execute(object application
-						, int hwndOwner
+						, IntPtr hwndOwner
 						, ref object[] contextParams
 						, ref object[] customParams
 						, ref wizardResult retVal)

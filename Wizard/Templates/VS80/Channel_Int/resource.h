@@ -1,0 +1,2 @@
+#define IDD_PROPPAGE 101
+#define IDS_CHANNEL_GUID 102
