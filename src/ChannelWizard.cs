@@ -288,6 +288,7 @@ namespace ChannelWizard
 				throw new ApplicationException("Error reading registry");
 				
 			string directory = key.GetValue("InstallDir") as string;
+			key.Close();
 			if ( directory == null )
 				throw new ApplicationException("Unable to locate Quest3DSDK installation directory");
 				

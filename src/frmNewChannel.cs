@@ -255,8 +255,10 @@ namespace ChannelWizard
 			if (channelName.Length == 0)
 				return;
 			
-			// The class name may hold only letters, digits and underscores; char.IsLetterOrDigit
-			// also accepts non-ASCII letters such as 'é'.
+			// The class name may hold only letters, digits and underscores, and may not start with a
+			// digit; char.IsLetterOrDigit also accepts non-ASCII letters such as 'é'.
+			if (char.IsDigit(channelName[0]))
+				return;
 			foreach (char c in channelName)
 			{
 				if (!char.IsLetterOrDigit(c) && c != '_')
@@ -355,6 +357,7 @@ namespace ChannelWizard
 				// A value stored as anything but a string also comes back null and is reported as
 				// ReadKey.
 				install = rk.GetValue("InstallDir") as string;
+				rk.Close();
 				if (install == null)
 					throw new ApplicationException("ReadKey");
 			}
@@ -374,22 +377,24 @@ namespace ChannelWizard
 				doc.XmlResolver = null;
 				doc.Load(sXmlConfigFilePath);
 
-				XmlNodeList nodes = doc.DocumentElement.ChildNodes;
+				// Only element children are base classes; comments and other nodes are skipped.
+				XmlNodeList nodes = doc.DocumentElement.SelectNodes("*");
 
 				foreach (XmlNode node in nodes)
 				{
 					string name = node.Attributes["name"].Value;
 					cmbBaseClass.Items.Add(name);
 					// Each name must be unique, because a duplicate makes Hashtable.Add throw
-					// ArgumentException, which the XmlException handler below does not catch.
+					// ArgumentException, which the handler below reports.
 					comboXmlTable.Add(name, node);
 				}
 
-				// Throws ArgumentOutOfRangeException when the config file lists no base classes.
+				// Throws ArgumentOutOfRangeException, reported below, when the config file lists no
+				// base classes.
 				cmbBaseClass.SelectedIndex=0;
 
 			}
-			catch (XmlException e)
+			catch (Exception e)
 			{
 				System.Windows.Forms.MessageBox.Show(this, "Unable to read SDK information from Xml config files, please re-install the SDK " + e.Message);
 			}

@@ -141,9 +141,12 @@ public class WizardTests
 		using (frmNewChannel form = new frmNewChannel())
 			Assert.StartsWith("Unable to read SDK information from registry", Answer(null, form.Show));
 
+		SetInstallDir(folder);
+		using (frmNewChannel form = new frmNewChannel())
+			Assert.StartsWith("Unable to read SDK information from Xml config files", Answer(null, form.Show));
+
 		Directory.CreateDirectory(Path.Combine(folder, "Wizard", "Dll"));
 		File.WriteAllText(Path.Combine(folder, "Wizard", "Dll", "ChannelWizard.xml"), "<baseclasses>");
-		SetInstallDir(folder);
 		using (frmNewChannel form = new frmNewChannel())
 			Assert.StartsWith("Unable to read SDK information from Xml config files", Answer(null, form.Show));
 	}
