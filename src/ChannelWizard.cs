@@ -200,10 +200,10 @@ namespace ChannelWizard
 					&& ((string)contextParams[0]) == "{0F90E1D0-4999-11d1-B6D1-00A0C90F2744}")
 				{
 					p = new frmNewChannel();
-					// Both the class and channel names start as the trimmed project name, which
-					// the dialog may then change.
+					// Both the class and human-readable names start as the trimmed project name,
+					// which the dialog may then change.
 					p.ClassName = (((string)contextParams[1]).Trim()) ;
-					p.ChannelName = (((string)contextParams[1]).Trim()) ;
+					p.HumanReadable = (((string)contextParams[1]).Trim()) ;
 					p.ShowDialog() ;
 					
 					if ( p.DialogResult != DialogResult.OK )
@@ -241,7 +241,7 @@ namespace ChannelWizard
 				}
 
 				// Create the channel information object
-				ChannelInfo info = new ChannelInfo(p.ClassName, p.ChannelName
+				ChannelInfo info = new ChannelInfo(p.ClassName, p.HumanReadable
 					   , p.BaseClassName, p.BaseFileName, p.ChannelGuidDef
 					   , p.Includes, p.Libraries, p.DotNet);
 				   				   

@@ -266,8 +266,7 @@ namespace ChannelWizard
 			}
 
 			// The display name only has to be non-empty; MaxLength caps it at 79 characters.
-			channelName = txtHumanReadable.Text;
-			if (channelName.Length == 0)
+			if (txtHumanReadable.Text.Length == 0)
 				return;
 
 			btnOk.Enabled = true;
@@ -279,7 +278,7 @@ namespace ChannelWizard
 			set {txtChannelName.Text = value;}
 		}
 
-		public string ChannelName
+		public string HumanReadable
 		{
 			get {return txtHumanReadable.Text;}
 			set {txtHumanReadable.Text = value;}

@@ -95,7 +95,7 @@ public class WizardTests
 		{
 			Find<ComboBox>(form, "cmbBaseClass").SelectedIndex = baseClass;
 			form.ClassName = "Spinner";
-			form.ChannelName = "Spinning shape";
+			form.HumanReadable = "Spinning shape";
 			Find<CheckBox>(form, "chkDotNet").Checked = dotNet;
 			Find<CheckBox>(form, "chkPropertyPage").Checked = propertyPage;
 			Find<Button>(form, "btnOk").PerformClick();
@@ -127,7 +127,7 @@ public class WizardTests
 
 			form.ClassName = "Spinner_2";
 			Assert.False(ok.Enabled);
-			form.ChannelName = "Spinning shape";
+			form.HumanReadable = "Spinning shape";
 			Assert.True(ok.Enabled);
 			form.ClassName = "Spinner 2";
 			Assert.False(ok.Enabled);
