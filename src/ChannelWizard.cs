@@ -1,4 +1,3 @@
-using System;
 namespace ChannelWizard
 {
 	using Extensibility;
@@ -192,21 +191,21 @@ namespace ChannelWizard
 				applicationObject = application as _DTE;
 				if (applicationObject == null) return ;
 				
-				frmNewChannel p;
+				frmNewChannel dialog;
 				// The wizard only runs when the first context parameter is this project-type GUID;
 				// any other context returns without doing anything.
 				if (contextParams.Length > 0 
 					&& contextParams[0] is string
 					&& ((string)contextParams[0]) == "{0F90E1D0-4999-11d1-B6D1-00A0C90F2744}")
 				{
-					p = new frmNewChannel();
+					dialog = new frmNewChannel();
 					// Both the class and human-readable names start as the trimmed project name,
 					// which the dialog may then change.
-					p.ClassName = (((string)contextParams[1]).Trim()) ;
-					p.HumanReadable = (((string)contextParams[1]).Trim()) ;
-					p.ShowDialog() ;
+					dialog.ClassName = ((string)contextParams[1]).Trim() ;
+					dialog.HumanReadable = ((string)contextParams[1]).Trim() ;
+					dialog.ShowDialog() ;
 					
-					if ( p.DialogResult != DialogResult.OK )
+					if ( dialog.DialogResult != DialogResult.OK )
 					{
 						return ;
 					}
@@ -229,7 +228,6 @@ namespace ChannelWizard
 				// throws, which the catch below reports.
 				int index = vcProjPath.LastIndexOf("\\");
 				string projectDir = vcProjPath.Substring(0, index);
-				string className = ((string)contextParams[1]);
 
 				// If we were supposed to create a new solution
 				// close the current one and create a new solution with the name the user
@@ -241,25 +239,25 @@ namespace ChannelWizard
 				}
 
 				// Create the channel information object
-				ChannelInfo info = new ChannelInfo(p.ClassName, p.HumanReadable
-					   , p.BaseClassName, p.BaseFileName, p.ChannelGuidDef
-					   , p.Includes, p.Libraries, p.DotNet);
+				ChannelInfo info = new ChannelInfo(dialog.ClassName, dialog.HumanReadable
+					   , dialog.BaseClassName, dialog.BaseFileName, dialog.ChannelGuidDef
+					   , dialog.Includes, dialog.Libraries, dialog.DotNet);
 				   				   
 				// Create the project files
 				string destination = (string)contextParams[2];
 				// Keeps the trailing backslash, so later joins with "\\" produce a doubled
 				// separator, which Windows paths accept.
 				destination = destination.Substring(0, destination.LastIndexOf("\\") + 1);
-				// className is the raw project name from contextParams[1], not the trimmed name
+				// projectName is the raw project name from contextParams[1], not the trimmed name
 				// shown in the dialog, so folders and .vcproj files use the untrimmed form.
-				CopyChannelFiles(info, className, GetProjectTemplatesDir(), destination, p.CreateChannel, p.CreatePropertyPage);
+				CopyChannelFiles(info, projectName, GetProjectTemplatesDir(), destination, dialog.CreateChannel, dialog.CreatePropertyPage);
 
 				// Add the projects to the solution
-				if (p.CreateChannel)
-					soln.AddFromFile(destination + "\\" + className + "\\" + className + ".vcproj", false);
+				if (dialog.CreateChannel)
+					soln.AddFromFile(destination + "\\" + projectName + "\\" + projectName + ".vcproj", false);
 
-				if (p.CreatePropertyPage)
-					soln.AddFromFile(destination + "\\" + className + "_Int\\" + className + "_Int.vcproj", false);
+				if (dialog.CreatePropertyPage)
+					soln.AddFromFile(destination + "\\" + projectName + "_Int\\" + projectName + "_Int.vcproj", false);
 
 				// Save the solution as the project name
 				if (!addToSolution)
